@@ -56,6 +56,11 @@ namespace ZenraTec.Tests
             Assert.False(File.Exists(folder + "Bob.HP.Current"));
             Assert.False(File.Exists(folder + "Bob.DnD5e"));
 
+            linkData.ProcessData(Character("{ 'Name': 'Carl', 'AC': 12 }"), folder);
+            Assert.Empty(JObject.Parse(File.ReadAllText(folder + "Carl.DnD5e"))["attacks"]);
+            linkData.ProcessData(Character(bob.Replace("'Current': 20", "'Current': 14")), folder);
+            Assert.Equal("1D20+5", (string)JObject.Parse(File.ReadAllText(folder + "Bob.DnD5e"))["attacks"][1]["roll"]);
+
             linkData.ProcessData(Character(bob.Replace("'Current': 20", "'Current': 14").Replace("'+5'", "'+7'")), folder);
             Assert.Equal("14", File.ReadAllText(folder + "Bob.HP.Current"));
             Assert.Equal("1D20+7", (string)JObject.Parse(File.ReadAllText(folder + "Bob.DnD5e"))["attacks"][1]["roll"]);

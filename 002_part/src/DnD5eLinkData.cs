@@ -27,7 +27,7 @@ namespace ZenraTec
         /// </summary>
         private static class Templates
         {            
-            public static Dictionary<string, List<string>> sections = new Dictionary<string, List<string>>();
+            public static Dictionary<string, Dictionary<string, List<string>>> sections = new Dictionary<string, Dictionary<string, List<string>>>();
 
             public static string skillRoll = "\t\t{\r\n" +
             "\t\t\t\"name\": \"{Name}\",\r\n" +
@@ -63,6 +63,7 @@ namespace ZenraTec
             dataFolder = rootDataFolder;
             changed = false;
             name = data.ContainsKey("Name") ? (string)data["Name"] : "Unknown";
+            Templates.sections.TryAdd(name, new Dictionary<string, List<string>>() { { "attacks", new List<string>() }, { "saves", new List<string>() }, { "skills", new List<string>() } });
 
             Console.WriteLine("[ " + this.name + " -> Dnd5eLinkData ]");
             foreach (KeyValuePair<string, dynamic> kvp in data)
@@ -84,10 +85,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"attacks\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections["attacks"].Count; i++)
+                for (int i = 0; i < Templates.sections[name]["attacks"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections["attacks"].ElementAt(i));
-                    if (i < Templates.sections["attacks"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections[name]["attacks"].ElementAt(i));
+                    if (i < Templates.sections[name]["attacks"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -96,10 +97,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"saves\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections["saves"].Count; i++)
+                for (int i = 0; i < Templates.sections[name]["saves"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections["saves"].ElementAt(i));
-                    if (i < Templates.sections["saves"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections[name]["saves"].ElementAt(i));
+                    if (i < Templates.sections[name]["saves"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -108,10 +109,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"skills\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections["skills"].Count; i++)
+                for (int i = 0; i < Templates.sections[name]["skills"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections["skills"].ElementAt(i));
-                    if (i < Templates.sections["skills"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections[name]["skills"].ElementAt(i));
+                    if (i < Templates.sections[name]["skills"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -170,16 +171,16 @@ namespace ZenraTec
                         stats.Add(path, element.Value);
                         if (path.StartsWith(name + ".Saves.") || path.StartsWith(name + ".Init") || path.StartsWith(name + ".Attacks.") || path.StartsWith(name + ".Skills.") || path.StartsWith(name + ".Abilities.") || path.StartsWith(name + ".Prof"))
                         {
-                            Templates.sections.Clear();
-                            Templates.sections.Add("attacks", new List<string>());
-                            Templates.sections.Add("saves", new List<string>());
-                            Templates.sections.Add("skills", new List<string>());
+                            Templates.sections[name].Clear();
+                            Templates.sections[name].Add("attacks", new List<string>());
+                            Templates.sections[name].Add("saves", new List<string>());
+                            Templates.sections[name].Add("skills", new List<string>());
 
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Init"))
                                 {
-                                    Templates.sections["attacks"].Add(MakeSkillRoll("Initiative", "Public", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections[name]["attacks"].Add(MakeSkillRoll("Initiative", "Public", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
@@ -187,35 +188,35 @@ namespace ZenraTec
                                 if (line.Key.StartsWith(name + ".Attacks.") && (line.Key.Contains("damage.amount")))
                                 {
                                     string key = line.Key.Replace(".damage.amount", "");
-                                    Templates.sections["attacks"].Add(MakeAttackRoll(key.Substring(key.LastIndexOf(".") + 1), stats[key + ".type"].ToString(), "1D20" + stats[key]?.ToString(), stats[key + ".range"].ToString(), stats[key + ".type"].ToString(), stats[key + ".damage.type"].ToString(), stats[key + ".damage.amount"].ToString()));
+                                    Templates.sections[name]["attacks"].Add(MakeAttackRoll(key.Substring(key.LastIndexOf(".") + 1), stats[key + ".type"].ToString(), "1D20" + stats[key]?.ToString(), stats[key + ".range"].ToString(), stats[key + ".type"].ToString(), stats[key + ".damage.type"].ToString(), stats[key + ".damage.amount"].ToString()));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Saves."))
                                 {
-                                    Templates.sections["saves"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Public", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections[name]["saves"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Public", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Skills."))
                                 {
-                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Abilities."))
                                 {
-                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Prof"))
                                 {
-                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
 
