@@ -29,7 +29,7 @@ namespace Ruleset5ePlugin_IconTool.Tests
                 "'saves': [ { 'name': 'Dexterity', 'type': 'Public' } ]," +
                 "'skills': [ { 'name': 'Stealth', 'futureUse_icon': 'Sneak', 'type': 'Private' } ]," +
                 "'healing': [ { 'name': 'Cure Wounds', 'type': 'Public' } ] }");
-            File.WriteAllText("dnd5e/b.dnd5e", "{ 'attacks': [ { 'name': 'Longsword', 'type': 'Slashing', 'range': '5/5', 'link': { 'name': 'Longsword', 'type': 'Slashing' } } ] }");
+            File.WriteAllText("dnd5e/b.dnd5e", "{ 'attacks': [ { 'name': 'Initiative', 'type': 'Public', 'roll': '1D20+2' }, { 'name': 'Longsword', 'type': 'Slashing', 'range': '5/5', 'link': { 'name': 'Longsword', 'type': 'Slashing' } } ] }");
         }
 
         public void Dispose()
@@ -79,11 +79,12 @@ namespace Ruleset5ePlugin_IconTool.Tests
             Assert.Equal(new[] {
                 "Cure Wounds -> Using Range -> _Fallback_",
                 "Dexterity -> Using Range -> _Fallback_",
+                "Initiative -> Using Category -> Attack",
                 "Longbow (+1) -> Using Category -> Attack",
                 "Longsword -> Using Name -> Longsword",
                 "Poison Spray -> Using Range -> _Fallback_",
                 "Stealth -> Using Icon -> Sneak" }, Run().OrderBy(line => line));
-            Assert.Equal(new[] { "Cure Wounds.png", "Dexterity.png", "Longbow.png", "Longsword.png", "Poison Spray.png", "Stealth.png" },
+            Assert.Equal(new[] { "Cure Wounds.png", "Dexterity.png", "Initiative.png", "Longbow.png", "Longsword.png", "Poison Spray.png", "Stealth.png" },
                 Directory.GetFiles("icons").Select(Path.GetFileName).OrderBy(file => file));
             Assert.Equal("Longsword", CopyOf("Longsword"));
             Assert.Equal("Attack", CopyOf("Longbow"));

@@ -28,8 +28,8 @@ namespace Ruleset5ePlugin_IconTool
                 type = this.type,
                 range = (this.range == "5/5") ? "Melee" : "Ranged",
                 special = "",
-                subname = this.link.name,
-                subtype = this.link.type
+                subname = this.link?.name,
+                subtype = this.link?.type
             };
         }
     }
