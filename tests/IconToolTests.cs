@@ -29,7 +29,7 @@ namespace Ruleset5ePlugin_IconTool.Tests
                 "'saves': [ { 'name': 'Dexterity', 'type': 'Public' } ]," +
                 "'skills': [ { 'name': 'Stealth', 'futureUse_icon': 'Sneak', 'type': 'Private' } ]," +
                 "'healing': [ { 'name': 'Cure Wounds', 'type': 'Public' } ] }");
-            File.WriteAllText("dnd5e/b.dnd5e", "{ 'attacks': [ { 'name': 'Initiative', 'type': 'Public', 'roll': '1D20+2' }, { 'name': 'Longsword', 'type': 'Slashing', 'range': '5/5', 'link': { 'name': 'Longsword', 'type': 'Slashing' } } ] }");
+            File.WriteAllText("dnd5e/b.DnD5e", "{ 'attacks': [ { 'name': 'Initiative', 'type': 'Public', 'roll': '1D20+2' }, { 'name': 'Longsword', 'type': 'Slashing', 'range': '5/5', 'link': { 'name': 'Longsword', 'type': 'Slashing' } } ] }");
         }
 
         public void Dispose()

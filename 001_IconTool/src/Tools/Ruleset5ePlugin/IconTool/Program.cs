@@ -20,7 +20,7 @@ namespace Ruleset5ePlugin_IconTool
 
             Dictionary<string,Common> collection = new Dictionary<string, Common>();
 
-            foreach(string folder in Directory.EnumerateFiles("./dnd5e/","*.dnd5e"))
+            foreach(string folder in Directory.EnumerateFiles("./dnd5e/","*.dnd5e", new EnumerationOptions() { MatchCasing = MatchCasing.CaseInsensitive }))
             {
                 Dnd5E dnd5e = JsonConvert.DeserializeObject<Dnd5E>(File.ReadAllText(folder));
 
