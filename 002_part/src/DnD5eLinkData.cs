@@ -27,7 +27,12 @@ namespace ZenraTec
         /// </summary>
         private static class Templates
         {            
-            public static Dictionary<string, Dictionary<string, List<string>>> sections = new Dictionary<string, Dictionary<string, List<string>>>();
+            public static Dictionary<string, List<string>> sections = new Dictionary<string, List<string>>();
+
+            /// <summary>
+            /// Sections of each character, by name; sections is the one of the character being processed
+            /// </summary>
+            public static Dictionary<string, Dictionary<string, List<string>>> characters = new Dictionary<string, Dictionary<string, List<string>>>();
 
             public static string skillRoll = "\t\t{\r\n" +
             "\t\t\t\"name\": \"{Name}\",\r\n" +
@@ -63,7 +68,8 @@ namespace ZenraTec
             dataFolder = rootDataFolder;
             changed = false;
             name = data.ContainsKey("Name") ? (string)data["Name"] : "Unknown";
-            Templates.sections.TryAdd(name, new Dictionary<string, List<string>>() { { "attacks", new List<string>() }, { "saves", new List<string>() }, { "skills", new List<string>() } });
+            Templates.characters.TryAdd(name, new Dictionary<string, List<string>>() { { "attacks", new List<string>() }, { "saves", new List<string>() }, { "skills", new List<string>() } });
+            Templates.sections = Templates.characters[name];
 
             Console.WriteLine("[ " + this.name + " -> Dnd5eLinkData ]");
             foreach (KeyValuePair<string, dynamic> kvp in data)
@@ -85,10 +91,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"attacks\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections[name]["attacks"].Count; i++)
+                for (int i = 0; i < Templates.sections["attacks"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections[name]["attacks"].ElementAt(i));
-                    if (i < Templates.sections[name]["attacks"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections["attacks"].ElementAt(i));
+                    if (i < Templates.sections["attacks"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -97,10 +103,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"saves\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections[name]["saves"].Count; i++)
+                for (int i = 0; i < Templates.sections["saves"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections[name]["saves"].ElementAt(i));
-                    if (i < Templates.sections[name]["saves"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections["saves"].ElementAt(i));
+                    if (i < Templates.sections["saves"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -109,10 +115,10 @@ namespace ZenraTec
 
                 File.AppendAllText(characterFile, "\t\"skills\":\r\n");
                 File.AppendAllText(characterFile, "\t[\r\n");
-                for (int i = 0; i < Templates.sections[name]["skills"].Count; i++)
+                for (int i = 0; i < Templates.sections["skills"].Count; i++)
                 {
-                    File.AppendAllText(characterFile, Templates.sections[name]["skills"].ElementAt(i));
-                    if (i < Templates.sections[name]["skills"].Count - 1)
+                    File.AppendAllText(characterFile, Templates.sections["skills"].ElementAt(i));
+                    if (i < Templates.sections["skills"].Count - 1)
                     {
                         File.AppendAllText(characterFile, "\t\t,\r\n");
                     }
@@ -171,16 +177,16 @@ namespace ZenraTec
                         stats.Add(path, element.Value);
                         if (path.StartsWith(name + ".Saves.") || path.StartsWith(name + ".Init") || path.StartsWith(name + ".Attacks.") || path.StartsWith(name + ".Skills.") || path.StartsWith(name + ".Abilities.") || path.StartsWith(name + ".Prof"))
                         {
-                            Templates.sections[name].Clear();
-                            Templates.sections[name].Add("attacks", new List<string>());
-                            Templates.sections[name].Add("saves", new List<string>());
-                            Templates.sections[name].Add("skills", new List<string>());
+                            Templates.sections.Clear();
+                            Templates.sections.Add("attacks", new List<string>());
+                            Templates.sections.Add("saves", new List<string>());
+                            Templates.sections.Add("skills", new List<string>());
 
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Init"))
                                 {
-                                    Templates.sections[name]["attacks"].Add(MakeSkillRoll("Initiative", "Public", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections["attacks"].Add(MakeSkillRoll("Initiative", "Public", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
@@ -188,35 +194,35 @@ namespace ZenraTec
                                 if (line.Key.StartsWith(name + ".Attacks.") && (line.Key.Contains("damage.amount")))
                                 {
                                     string key = line.Key.Replace(".damage.amount", "");
-                                    Templates.sections[name]["attacks"].Add(MakeAttackRoll(key.Substring(key.LastIndexOf(".") + 1), stats[key + ".type"].ToString(), "1D20" + stats[key]?.ToString(), stats[key + ".range"].ToString(), stats[key + ".type"].ToString(), stats[key + ".damage.type"].ToString(), stats[key + ".damage.amount"].ToString()));
+                                    Templates.sections["attacks"].Add(MakeAttackRoll(key.Substring(key.LastIndexOf(".") + 1), stats[key + ".type"].ToString(), "1D20" + stats[key]?.ToString(), stats[key + ".range"].ToString(), stats[key + ".type"].ToString(), stats[key + ".damage.type"].ToString(), stats[key + ".damage.amount"].ToString()));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Saves."))
                                 {
-                                    Templates.sections[name]["saves"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Public", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections["saves"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Public", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Skills."))
                                 {
-                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Abilities."))
                                 {
-                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
                             foreach (KeyValuePair<string, System.Object> line in stats)
                             {
                                 if (line.Key.StartsWith(name + ".Prof"))
                                 {
-                                    Templates.sections[name]["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
+                                    Templates.sections["skills"].Add(MakeSkillRoll(line.Key.Substring(line.Key.LastIndexOf(".") + 1), "Private", "1D20" + line.Value.ToString(), ""));
                                 }
                             }
 
