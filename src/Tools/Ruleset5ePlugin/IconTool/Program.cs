@@ -20,19 +20,19 @@ namespace Ruleset5ePlugin_IconTool
 
             Dictionary<string,Common> collection = new Dictionary<string, Common>();
 
-            foreach(string folder in Directory.EnumerateFiles("./dnd5e/","*.dnd5e", new EnumerationOptions() { MatchCasing = MatchCasing.CaseInsensitive }))
+            foreach(string file in Directory.EnumerateFiles("./dnd5e/","*.dnd5e", new EnumerationOptions() { MatchCasing = MatchCasing.CaseInsensitive }))
             {
-                Dnd5E dnd5e = JsonConvert.DeserializeObject<Dnd5E>(File.ReadAllText(folder));
+                Dnd5E dnd5e = JsonConvert.DeserializeObject<Dnd5E>(File.ReadAllText(file));
 
                 foreach(Attacks attack in dnd5e.attacks)
                 {
                     if (!collection.ContainsKey(attack.name))
                     {
-                        collection.Add(attack.name, attack.ToCommon().UsedBy(folder));
+                        collection.Add(attack.name, attack.ToCommon().UsedBy(file));
                     }
                     else
                     {
-                        collection[attack.name].UsedBy(folder);
+                        collection[attack.name].UsedBy(file);
                     }
                 }
 
@@ -40,11 +40,11 @@ namespace Ruleset5ePlugin_IconTool
                 {
                     if (!collection.ContainsKey(attack.name))
                     {
-                        collection.Add(attack.name, attack.ToCommon().UsedBy(folder));
+                        collection.Add(attack.name, attack.ToCommon().UsedBy(file));
                     }
                     else
                     {
-                        collection[attack.name].UsedBy(folder);
+                        collection[attack.name].UsedBy(file);
                     }
                 }
 
@@ -52,11 +52,11 @@ namespace Ruleset5ePlugin_IconTool
                 {
                     if (!collection.ContainsKey(save.name))
                     {
-                        collection.Add(save.name, save.ToCommon().UsedBy(folder));
+                        collection.Add(save.name, save.ToCommon().UsedBy(file));
                     }
                     else
                     {
-                        collection[save.name].UsedBy(folder);
+                        collection[save.name].UsedBy(file);
                     }
                 }
 
@@ -64,11 +64,11 @@ namespace Ruleset5ePlugin_IconTool
                 {
                     if (!collection.ContainsKey(skill.name))
                     {
-                        collection.Add(skill.name, skill.ToCommon().UsedBy(folder));
+                        collection.Add(skill.name, skill.ToCommon().UsedBy(file));
                     }
                     else
                     {
-                        collection[skill.name].UsedBy(folder);
+                        collection[skill.name].UsedBy(file);
                     }
                 }
 
@@ -76,11 +76,11 @@ namespace Ruleset5ePlugin_IconTool
                 {
                     if (!collection.ContainsKey(heal.name))
                     {
-                        collection.Add(heal.name, heal.ToCommon().UsedBy(folder));
+                        collection.Add(heal.name, heal.ToCommon().UsedBy(file));
                     }
                     else
                     {
-                        collection[heal.name].UsedBy(folder);
+                        collection[heal.name].UsedBy(file);
                     }
                 }
             }
