@@ -13,7 +13,7 @@ namespace ZenraTec
         private Dictionary<string, System.Object> stats = new Dictionary<string, System.Object>();
 
         /// <summary>
-        /// Path of the mod"soverall data folder
+        /// Path of the mod's overall data folder
         /// </summary>
         private string dataFolder = "";
 
